@@ -130,7 +130,7 @@ namespace Cache.CacheRepositories.Institutes
 						// instead of being stored.
 						if (studentToUpsert.Status == StudentStatus.Pending.ToString())
 						{
-							studentList.Remove(studentToUpsert);
+							studentList.RemoveAll(x => x.StudentBasicId == studentToUpsert.StudentBasicId);
 						}
 						else
 						{
@@ -178,7 +178,7 @@ namespace Cache.CacheRepositories.Institutes
 							{
 								if (studentToUpsert.Status == StudentStatus.Pending.ToString())
 								{
-									studentList.Remove(studentToUpsert);
+									studentList.RemoveAll(x => x.StudentBasicId == studentToUpsert.StudentBasicId);
 								}
 								else
 								{

@@ -1,0 +1,7 @@
+namespace Core.CL.Enums
+{
+    public enum StudentStatus
+    {
+        Pending
+    }
+}
