@@ -22,8 +22,8 @@ namespace Cache.CacheRepositories
         {
             var queueConnections = EnvironmentHelper.GetRabbitConnection(configuration);
             RequestTimeout timeout = TimeSpan.FromSeconds(60);
-            var add = new Uri($"{queueConnections.ServerFullPath}/{responseQueue}");
-            var client = bus.CreateRequestClient<T>(add, timeout);
+            var address = new Uri($"{queueConnections.ServerFullPath}/{responseQueue}");
+            var client = bus.CreateRequestClient<T>(address, timeout);
             return client;
         }
 
@@ -32,10 +32,10 @@ namespace Cache.CacheRepositories
         /// </summary>
         public static async Task<List<T>> GetMany<T>(IDistributedCache cache, string key)
         {
-            var intitueProfileBaseString = await cache.GetStringAsync(key);
-            if (intitueProfileBaseString != null)
+            var cachedJson = await cache.GetStringAsync(key);
+            if (cachedJson != null)
             {
-                return JsonConvert.DeserializeObject<List<T>>(intitueProfileBaseString) ?? new List<T>();
+                return JsonConvert.DeserializeObject<List<T>>(cachedJson) ?? new List<T>();
             }
             return new List<T>();
         }
@@ -45,10 +45,10 @@ namespace Cache.CacheRepositories
         /// </summary>
         public static async Task<T?> Get<T>(IDistributedCache cache, string key)
         {
-            var intitueProfileBaseString = await cache.GetStringAsync(key);
-            if (intitueProfileBaseString != null)
+            var cachedJson = await cache.GetStringAsync(key);
+            if (cachedJson != null)
             {
-                return JsonConvert.DeserializeObject<T>(intitueProfileBaseString) ?? default;
+                return JsonConvert.DeserializeObject<T>(cachedJson) ?? default;
             }
             return default;
         }

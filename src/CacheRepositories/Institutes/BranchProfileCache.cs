@@ -72,8 +72,8 @@ namespace Cache.CacheRepositories.Institutes
         {
 
             var client = GenericCache.GetClient<RMQBranchProfileRequest>(_configuration, _bus, RabbitMqQueues.RequestResponseQueues.BranchTransfer);                    
-            var resposne = await client.GetResponse<InstituteProfileBase>(new { instituteId, branchId });
-            var result = resposne?.Message ?? null;
+            var response = await client.GetResponse<InstituteProfileBase>(new { instituteId, branchId });
+            var result = response?.Message ?? null;
             await GenericCache.SetAsync(_cache, GetKey(instituteId, branchId), result);
 
             return result ?? new InstituteProfileBase();

@@ -68,10 +68,10 @@ namespace Cache.CacheRepositories.Preferences
         private async Task<BranchPreferencesRequestResponse?> GetBranchPreferenceFromDB(long instituteId, long branchId)
         {
             var client = GenericCache.GetClient<RMQBranchPreferencesRequest>(_configuration, _bus, RabbitMqQueues.RequestResponseQueues.InstituteRequestQueue);                    
-            var resposne = await client.GetResponse<BranchPreferencesRequestResponse>(new { instituteId, branchId });
+            var response = await client.GetResponse<BranchPreferencesRequestResponse>(new { instituteId, branchId });
             // The stored value is the raw reply; only the returned value falls back to an empty
             // object, so null is never written to the cache.
-            var result = resposne?.Message ?? null;
+            var result = response?.Message ?? null;
 
             // update cache
             await GenericCache.SetAsync(_cache, GetKey(instituteId, branchId), result);
