@@ -23,8 +23,7 @@ namespace Cache.CacheRepositories
             var queueConnections = EnvironmentHelper.GetRabbitConnection(configuration);
             RequestTimeout timeout = TimeSpan.FromSeconds(60);
             var address = new Uri($"{queueConnections.ServerFullPath}/{responseQueue}");
-            var client = bus.CreateRequestClient<T>(address, timeout);
-            return client;
+            return bus.CreateRequestClient<T>(address, timeout);
         }
 
         /// <summary>

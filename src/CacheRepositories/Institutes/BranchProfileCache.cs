@@ -73,7 +73,7 @@ namespace Cache.CacheRepositories.Institutes
 
             var client = GenericCache.GetClient<RMQBranchProfileRequest>(_configuration, _bus, RabbitMqQueues.RequestResponseQueues.BranchTransfer);                    
             var response = await client.GetResponse<InstituteProfileBase>(new { instituteId, branchId });
-            var result = response?.Message ?? null;
+            var result = response?.Message;
             await GenericCache.SetAsync(_cache, GetKey(instituteId, branchId), result);
 
             return result ?? new InstituteProfileBase();

@@ -31,8 +31,7 @@ namespace Cache.CacheRepositories.Institutes
             {
                 if (!string.IsNullOrEmpty(userId))
                 {
-                    var rightsList = await GenericCache.GetMany<UserRightsResponseParentList>(_cache, userId);
-                    return rightsList;
+                    return await GenericCache.GetMany<UserRightsResponseParentList>(_cache, userId);
                 }
                 return null;
             }

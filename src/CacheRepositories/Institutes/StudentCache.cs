@@ -10,7 +10,6 @@ namespace Cache.CacheRepositories.Institutes
 	public class StudentCache
 	{
 		private readonly IDistributedCache _cache;
-		private bool flag = true;
 
 		public StudentCache(IDistributedCache cache)
 		{

@@ -71,7 +71,7 @@ namespace Cache.CacheRepositories.Preferences
             var response = await client.GetResponse<BranchPreferencesRequestResponse>(new { instituteId, branchId });
             // The stored value is the raw reply; only the returned value falls back to an empty
             // object, so null is never written to the cache.
-            var result = response?.Message ?? null;
+            var result = response?.Message;
 
             // update cache
             await GenericCache.SetAsync(_cache, GetKey(instituteId, branchId), result);
